@@ -122,30 +122,32 @@ namespace BatAnalyzer
 
             step = validWidth > 0 ? this.Width / validWidth : 1;
 
-            // x0 starts at 0, so the first segment runs from column 0 to the first valid column.
-            x0 = x1 = 0;
-            for (int i = 0; i < Width - 1; i+=1)
+            for (int c = 0; c < 2; c++)
             {
-                // Only channel 0's column decides whether a point exists; both curves are joined
-                // across skipped columns.
-                while (data[i, 0] < 0)
+                // x0 starts at 0, so the first segment runs from column 0 to the first valid column.
+                x0 = x1 = 0;
+                for (int i = 0; i < Width - 1; i+=1)
                 {
-                    i++;
-                    if (i >= Width)
+                    // Each channel's own column decides whether it has a point; its curve is joined
+                    // across skipped columns.
+                    while (data[i, c] < 0)
+                    {
+                        i++;
+                        if (i >= Width)
+                            break;
+                    }
+                    if (i == Width)
                         break;
+
+                    x1 = i;
+
+                    if (x0 >= 0)
+                    {
+                        g.DrawLine(x0 > terminatedTime[c] ? yellowPen : (c == 0 ? redPen : greenPen), x0, data[x0, c], x1, data[x1, c]);
+                    }
+
+                    x0 = x1;
                 }
-                if (i == Width)
-                    break;
-
-                x1 = i;
-
-                if (x0 >= 0)
-                {
-                    g.DrawLine(x0 > terminatedTime[0] ? yellowPen : redPen, x0, data[x0, 0], x1, data[x1, 0]);
-                    g.DrawLine(x0 > terminatedTime[0] ? yellowPen : greenPen, x0, data[x0, 1], x1, data[x1, 1]);
-                }
-
-                x0 = x1;
             }
             base.OnPaint(e);
         }
