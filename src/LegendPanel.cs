@@ -42,11 +42,11 @@ namespace BatAnalyzer
                     // The last time label is right-aligned at v + 30 so it ends near the edge
                     // instead of running past it. With 6 divisions of 3600 s, labels step 600 s.
                     if (i < Setting.xGridNum)
-                        g.DrawString(Main.toHHMMSS(i * timeMax / Setting.xGridNum), font, Brushes.White, (float)v, 5);
+                        g.DrawString(Main.toHHMMSS(i * timeMax / Setting.xGridNum), font, Brushes.White, v, 5);
                     else                    
-                        g.DrawString(Main.toHHMMSS(i * timeMax / Setting.xGridNum), font, Brushes.White, (float)v+30, 5,rightAlignFormat);
+                        g.DrawString(Main.toHHMMSS(i * timeMax / Setting.xGridNum), font, Brushes.White, v+30, 5,rightAlignFormat);
                 }
-                g.DrawString("Time (hh:mm:ss)", font, Brushes.White, (float)(Width / 2), 25,centerAlignFormat);
+                g.DrawString("Time (hh:mm:ss)", font, Brushes.White, Width / 2, 25,centerAlignFormat);
             }
             else if (type == GRAPH_TYPE.Y_AXIS)
             {
@@ -56,7 +56,7 @@ namespace BatAnalyzer
                     // rows.
                     v = (Setting.yGridNum-i)*graphHeight / Setting.yGridNum;
                     s = string.Format("{0:0.00}", Setting.yMin + i * (Setting.yMax - Setting.yMin) / Setting.yGridNum);
-                    g.DrawString(s, font, Brushes.White, 50f, (float)v,rightAlignFormat);
+                    g.DrawString(s, font, Brushes.White, 50f, v,rightAlignFormat);
                 }
 
                 SizeF sz = g.VisibleClipBounds.Size;
