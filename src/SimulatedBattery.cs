@@ -12,7 +12,6 @@ namespace BatAnalyzer
         const int TIMER_INTERVAL = 200; // ms
         Channel[] channels;
         int drainCount;
-        string s;
         private Timer timer1;
         private ProcessDataDelegate processDataDel;
 
@@ -93,8 +92,6 @@ namespace BatAnalyzer
             drainCount++;
             if (processDataDel != null)
             {
-                s = string.Format("1:{0:0.00} 2:{1:0.00} 3:{2:0.00} 4:{3:0.00}", channels[0].voltage,
-                    channels[0].current, channels[1].voltage, channels[1].current);
                 // Sent in the order channel 0 voltage, channel 0 current, channel 1 voltage,
                 // channel 1 current.
                 string[] s2 = { channels[0].voltage + "", channels[0].current + "",
