@@ -94,9 +94,9 @@ namespace BatAnalyzer
             {
                 // Sent in the order channel 0 voltage, channel 0 current, channel 1 voltage,
                 // channel 1 current.
-                string[] s2 = { channels[0].voltage + "", channels[0].current + "",
+                string[] readings = { channels[0].voltage + "", channels[0].current + "",
                     channels[1].voltage + "",  channels[1].current + "" };
-                processDataDel(s2);
+                processDataDel(readings);
             }
         }
 
