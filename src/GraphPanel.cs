@@ -18,7 +18,6 @@ namespace BatAnalyzer
         static StringFormat rightAlignFormat = new StringFormat();
         static StringFormat centerAlignFormat = new StringFormat();
         Pen redPen, greenPen, yellowPen;
-        int step;
         int x0, x1;
         public int[] terminatedTime=new int[2];
         bool isMouseDown;
@@ -119,8 +118,6 @@ namespace BatAnalyzer
                     v--;
                 g.DrawLine(Pens.Gray, v, 0, v, Height);
             }
-
-            step = validWidth > 0 ? this.Width / validWidth : 1;
 
             for (int c = 0; c < 2; c++)
             {
